@@ -28,7 +28,9 @@ namespace BigBag.Tests
             string output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
             Assert.Equal(0, process.ExitCode);
-            return (output, File.ReadAllText(configPath));
+            string written = File.ReadAllText(configPath);
+            Directory.Delete(game, true);
+            return (output, written);
         }
 
         [Fact]

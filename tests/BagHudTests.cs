@@ -74,7 +74,7 @@ namespace BigBag.Tests
             scene.EquipBag(5);
             var cards = scene.Manager.bagSlotImages;
 
-            float[,] expected = { { -125, 0 }, { -250, 0 }, { -375, 0 }, { -500, 0 }, { -625, 0 },
+            float[,] expected = { { -125, 0 }, { -250, 0 }, { -375, 0 }, { -500, 0 }, { 0, 125 },
                 { -125, 125 }, { -250, 125 }, { -375, 125 }, { -500, 125 }, { 0, 250 }, { -125, 250 } };
             for (int i = 0; i < cards.Count; i++) AssertAt(expected[i, 0], expected[i, 1], At(cards[i]));
             Assert.False(scene.SlotHolder.GetComponent<LayoutGroup>().enabled);
@@ -107,6 +107,14 @@ namespace BigBag.Tests
             arrow.anchoredPosition = Vector2.zero;
             scene.Frame();
             AssertAt(0, 250, arrow.anchoredPosition);
+
+            // The first refresh for a manager comes with a second-row card selected.
+            using var loaded = new GameScene();
+            loaded.Manager.currentSlotIndex = 7;
+            loaded.LoadSave(5, new string[0]);
+            AssertAt(-250, 125, loaded.Manager.itemIndicatorImage.rectTransform.anchoredPosition);
+            loaded.Manager.SwitchToSlot(0);
+            AssertAt(0, 0, loaded.Manager.itemIndicatorImage.rectTransform.anchoredPosition);
         }
 
         [Fact]

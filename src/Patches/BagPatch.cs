@@ -11,9 +11,9 @@ namespace BigBag.Patches
     /// <summary>
     /// Expands the bag hotbar. Each vanilla bag capacity (3/4/5) is mapped to the configured
     /// capacity, and every missing slot card is CLONED from the first vanilla slot, so it has the
-    /// same size and components as the real slots. The vanilla cards keep their own positions;
-    /// the clones continue the same left line from the held item, wrapping into further rows of
-    /// PerRow() cards.
+    /// same size and components as the real slots. The vanilla cards that fit in the first row
+    /// keep their own positions; the other cards continue the same left line from the held item,
+    /// wrapping into further rows of PerRow() cards.
     /// </summary>
     internal static class BagPatch
     {
@@ -113,8 +113,9 @@ namespace BigBag.Patches
 
         /// <summary>
         /// Re-position the cloned cards onto the left line after every layout rebuild.
-        /// The real vanilla cards stay where they are; BagSlot_Expanded_N continue from the held
-        /// item in rows of PerRow(), stepping by the same cell size along x and between rows.
+        /// The real vanilla cards that fit in the first row stay where they are; the rest and
+        /// BagSlot_Expanded_N continue from the held item in rows of PerRow(), stepping by the
+        /// same cell size along x and between rows.
         /// </summary>
         internal static void PlaceSlots(ItemManager mgr)
         {
@@ -154,7 +155,7 @@ namespace BigBag.Patches
 
                 SkipLayout(slot);
 
-                if (i < n) continue;   // real vanilla cards keep their own position
+                if (i < n && i + 1 < perRow) continue;   // real vanilla cards in the first row keep their own position
                 RectTransform srt = slot.GetComponent<RectTransform>();
                 if (srt == null) continue;
 
@@ -276,8 +277,8 @@ namespace BigBag.Patches
 
             if (mgr.currentSlotIndex <= 0)
             {
-                // The base Y is read from the arrow's position on the first call for this manager,
-                // before anything here writes it, and is reused afterwards.
+                // The base Y is read from the arrow's position before anything here first writes it
+                // for this manager (here or before the card overlay below), and is reused afterwards.
                 if (!_gotBaseY) { _indBaseY = irt.anchoredPosition.y; _gotBaseY = true; }
                 irt.anchoredPosition = new Vector2(mgr.indicatorStartXValue, _indBaseY);
                 return;
@@ -294,6 +295,7 @@ namespace BigBag.Patches
                 // instead.
                 if (srt != null && s.activeInHierarchy)
                 {
+                    if (!_gotBaseY) { _indBaseY = irt.anchoredPosition.y; _gotBaseY = true; }
                     AlignCenters(irt, srt);
                     return;
                 }

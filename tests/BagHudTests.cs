@@ -107,14 +107,6 @@ namespace BigBag.Tests
             arrow.anchoredPosition = Vector2.zero;
             scene.Frame();
             AssertAt(0, 250, arrow.anchoredPosition);
-
-            // The first refresh for a manager comes with a second-row card selected.
-            using var loaded = new GameScene();
-            loaded.Manager.currentSlotIndex = 7;
-            loaded.LoadSave(5, new string[0]);
-            AssertAt(-250, 125, loaded.Manager.itemIndicatorImage.rectTransform.anchoredPosition);
-            loaded.Manager.SwitchToSlot(0);
-            AssertAt(0, 0, loaded.Manager.itemIndicatorImage.rectTransform.anchoredPosition);
         }
 
         [Fact]

@@ -14,7 +14,7 @@ using Il2CppInterop.Runtime.Injection;
 
 namespace BigBag
 {
-    [BepInPlugin("IxtaVex.IslandMarketSimulator.BigBag", "BigBag", "1.0.1")]
+    [BepInPlugin(PluginInfo.PLUGIN_GUID, PluginInfo.PLUGIN_NAME, PluginInfo.PLUGIN_VERSION)]
     [BepInDependency("IxtaVex.IslandMarketSimulator.ModConfigManager", BepInDependency.DependencyFlags.SoftDependency)]
     public class BigBag : BasePlugin
     {
@@ -76,7 +76,7 @@ namespace BigBag
                 try
                 {
                     // 创建并应用Harmony补丁
-                    _harmony = new Harmony("IxtaVex.IslandMarketSimulator.BigBag");
+                    _harmony = new Harmony(PluginInfo.PLUGIN_GUID);
                     
                     // 应用所有补丁
                     _harmony.PatchAll();
@@ -116,12 +116,12 @@ namespace BigBag
             if (registerMethod != null)
             {
                 // Arguments are positional and must match RegisterPluginInfo's parameters in this
-                // order: ID, display name, version, author, description. The ID and version repeat
-                // the values in the BepInPlugin attribute.
+                // order: ID, display name, version, author, description. The ID and version are the
+                // same PluginInfo values as in the BepInPlugin attribute.
                 registerMethod.Invoke(null, new object[] {
-                    "IxtaVex.IslandMarketSimulator.BigBag",
+                    PluginInfo.PLUGIN_GUID,
                     LocalizationManager.Instance.GetLocalizedText("plugin.name"),
-                    "1.0.1",
+                    PluginInfo.PLUGIN_VERSION,
                     "IxtaVex",
                     LocalizationManager.Instance.GetLocalizedText("plugin.description")
                 });

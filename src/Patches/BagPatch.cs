@@ -144,8 +144,8 @@ namespace BigBag.Patches
             int n = _origN > 0 ? _origN : (_origImgCount > 0 ? _origImgCount : 1);
             float dx = _slotDx;
             // The row step defaults to the size of the x step, then to 125 when neither is usable.
-            float dyOrig = _slotDy > 1f ? _slotDy : Mathf.Abs(dx);
-            if (dyOrig < 1f) dyOrig = 125f;
+            float dy = _slotDy > 1f ? _slotDy : Mathf.Abs(dx);
+            if (dy < 1f) dy = 125f;
             int perRow = PerRow();
 
             for (int i = 0; i < mgr.bagSlotImages.Count; i++)
@@ -166,7 +166,7 @@ namespace BigBag.Patches
                 int row = position / perRow;
                 int col = position % perRow;
                 srt.anchoredPosition = new Vector2(_heldPos.x + dx * col,
-                                                   _rowY + dyOrig * row);
+                                                   _rowY + dy * row);
             }
 
             HeldItemPanelsPatch.Apply(mgr);
@@ -381,15 +381,15 @@ namespace BigBag.Patches
                 GameObject slot = mgr.bagSlotImages[i];
                 if (slot == null) continue;
 
-                var keys = list[i];
-                if (keys == null)
+                var hotkey = list[i];
+                if (hotkey == null)
                 {
-                    keys = CloneHotkey(slot, template, templateHotkey);
-                    list[i] = keys;
+                    hotkey = FindHotkeyText(slot, template, templateHotkey);
+                    list[i] = hotkey;
                 }
 
                 // Extra cards inherit the texts of the slot they were cloned from; clear all but the hotkey text.
-                if (_origImgCount > 0 && i >= _origImgCount) ClearExtraTexts(slot, keys);
+                if (_origImgCount > 0 && i >= _origImgCount) ClearExtraTexts(slot, hotkey);
             }
 
             HideHotkeys(mgr);
@@ -410,11 +410,11 @@ namespace BigBag.Patches
             }
         }
 
-        private static TextMeshProUGUI CloneHotkey(GameObject clone, GameObject template, TextMeshProUGUI templateHotkey)
+        private static TextMeshProUGUI FindHotkeyText(GameObject slot, GameObject template, TextMeshProUGUI templateHotkey)
         {
-            if (clone == null) return null;
+            if (slot == null) return null;
 
-            var texts = clone.GetComponentsInChildren<TextMeshProUGUI>(true);
+            var texts = slot.GetComponentsInChildren<TextMeshProUGUI>(true);
             if (texts == null || texts.Length == 0) return null;
 
             if (templateHotkey == null || template == null) return texts[0];
@@ -473,8 +473,8 @@ namespace BigBag.Patches
                 return 0f;
 
             // Lowest active card, found in WORLD space so clone and real slots compare directly.
-            RectTransform topSlot = null;
-            float topY = float.MaxValue, bottomY = float.MinValue;
+            RectTransform lowestSlot = null;
+            float lowestY = float.MaxValue, highestY = float.MinValue;
             for (int i = 0; i < mgr.bagSlotImages.Count; i++)
             {
                 GameObject s = mgr.bagSlotImages[i];
@@ -482,26 +482,26 @@ namespace BigBag.Patches
                 RectTransform r = s.GetComponent<RectTransform>();
                 if (r == null) continue;
                 float wy = r.position.y;   // world Y of the card's pivot
-                if (wy < topY) { topY = wy; topSlot = r; }
-                if (wy > bottomY) bottomY = wy;
+                if (wy < lowestY) { lowestY = wy; lowestSlot = r; }
+                if (wy > highestY) highestY = wy;
             }
-            // topY ends as the lowest pivot Y, with topSlot as that card, and bottomY as the
+            // lowestY ends as the lowest pivot Y, with lowestSlot as that card, and highestY as the
             // highest. A span under 1 means every active card shares one row, or none is active.
-            float rowStep = bottomY - topY;
-            if (topSlot == null || rowStep < 1f) return 0f;
+            float rowSpan = highestY - lowestY;
+            if (lowestSlot == null || rowSpan < 1f) return 0f;
 
             Transform pl = panel.parent != null ? panel.parent : panel;
 
             // Height of the row span in the panel parent's space.
-            float arithmetic = Mathf.Abs(pl.InverseTransformVector(new Vector3(0f, rowStep, 0f)).y);
+            float spanHeight = Mathf.Abs(pl.InverseTransformVector(new Vector3(0f, rowSpan, 0f)).y);
 
             // Card extent above its pivot, in the panel parent's space.
-            Vector3 top = topSlot.TransformPoint(new Vector3(0f, topSlot.rect.yMax, 0f));
-            float emptyRowHeight = Mathf.Abs(pl.InverseTransformVector(top - topSlot.position).y);
+            Vector3 top = lowestSlot.TransformPoint(new Vector3(0f, lowestSlot.rect.yMax, 0f));
+            float cardTopExtent = Mathf.Abs(pl.InverseTransformVector(top - lowestSlot.position).y);
 
             // Example: pivots at world Y 100 and 225 give a span of 125. With unit scale and a
             // card yMax of 50, the lift is 175.
-            return arithmetic + emptyRowHeight;
+            return spanHeight + cardTopExtent;
         }
 
         /// <summary>Slot grid step (x along the line, y per row); falls back to the indicator move value or 125.</summary>

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using BepInEx.Configuration;
 using UnityEngine;
 using BigBag.Localization;
+using BigBag.Patches;
 
 namespace BigBag.Configuration
 {
@@ -66,9 +67,9 @@ namespace BigBag.Configuration
             SmallBagCapacity = RegisterIntMax("背包扩容 - Bag Capacity", "SmallBagCapacity", GetLocalizedDescription("config.small_bag_capacity"), 4, 1, 240);
             MediumBagCapacity = RegisterIntMax("背包扩容 - Bag Capacity", "MediumBagCapacity", GetLocalizedDescription("config.medium_bag_capacity"), 5, 1, 240);
             LargeBagCapacity = RegisterIntMax("背包扩容 - Bag Capacity", "LargeBagCapacity", GetLocalizedDescription("config.large_bag_capacity"), 6, 1, 240);
-            // The range is 2 to 20. The upper bound 20 also appears in every slots_per_row
-            // description text.
-            SlotsPerRow = RegisterIntMax("背包扩容 - Bag Capacity", "SlotsPerRow", GetLocalizedDescription("config.slots_per_row"), 20, 2, 20);
+            // The range is 2 to BagPatch.MaxPerRow (20), which is also the default. The number 20
+            // also appears in every slots_per_row description text.
+            SlotsPerRow = RegisterIntMax("背包扩容 - Bag Capacity", "SlotsPerRow", GetLocalizedDescription("config.slots_per_row"), BagPatch.MaxPerRow, 2, BagPatch.MaxPerRow);
             // An empty default keeps the game's own highlight colour. The description texts name
             // #RRGGBB and #RRGGBBAA as the accepted forms.
             BagHighlightColor = RegisterString("背包高亮 - Bag Highlight", "BagHighlightColor", GetLocalizedDescription("config.bag_highlight_color"), "");
